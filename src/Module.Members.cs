@@ -1,0 +1,97 @@
+internal partial class Module
+{
+    // The grid state that ToggleGridVisibility flips; ᐄ sets it at load.
+    internal static bool pv;
+
+    // RunInitializer: the designer draws its grid when a form is loaded, so the first toggle hides it.
+    internal static void ᐄ()
+    {
+        pv = true;
+    }
+
+    // RunTerminator: the module holds nothing that needs tearing down.
+    internal static void ᐅ()
+    {
+    }
+
+    // Selection changed: the host's slot at +0xEC, where given, receives the selection state.
+    internal static unsafe void ᐁ(CFormEditorEx* editor, System.EventArgs e)
+    {
+        if (*(int*)((nint)editor + 0xEC) != 0)
+        {
+            *(int*)*(int*)((nint)editor + 0xEC) = GetSelectionState(editor);
+        }
+    }
+
+    // Component changed: the host's slot at +0xF0, where given, marks the form as modified.
+    internal static unsafe void ᐁ(CFormEditorEx* editor, System.ComponentModel.Design.ComponentChangedEventArgs e)
+    {
+        if (*(int*)((nint)editor + 0xF0) != 0)
+        {
+            *(int*)*(int*)((nint)editor + 0xF0) = 1;
+        }
+    }
+
+    // Finds the CControl under root (root itself or a descendant through the child vectors at +4)
+    // whose control is component; null when there is none.
+    internal static unsafe CControl* ᐁ(int root, object component)
+    {
+        if (root == 0)
+        {
+            return null;
+        }
+
+        if (GetObjectFromHandle((ObjectHandle*)root) == component)
+        {
+            return (CControl*)root;
+        }
+
+        for (int* child = (int*)*(int*)((nint)root + 8); child != (int*)*(int*)((nint)root + 12); child = child + 1)
+        {
+            CControl* found = ᐁ(*child, component);
+            if (found != null)
+            {
+                return found;
+            }
+        }
+
+        return null;
+    }
+
+    // A missing control or the form itself is skipped.
+    internal static unsafe bool ᐂ(CFormEditorEx* editor, CControl* control)
+    {
+        return control == null || IsFormControl(control);
+    }
+
+    // Copies the ints from first up to last into dest; returns one past the last written.
+    internal static unsafe int* ᐁ(ItemVector.const_iterator first, ItemVector.const_iterator last, int* dest,
+        std.ax* destContainer, std._Nonscalar_ptr_iterator_tag tag)
+    {
+        for (int* current = (int*)*(int*)&first; current != (int*)*(int*)&last; current = current + 1)
+        {
+            *dest = *current;
+            dest = dest + 1;
+        }
+
+        return dest;
+    }
+
+    public static unsafe void SetResourceBytes(CResItem* item, byte* bytes, uint count)
+    {
+        if (*(int*)item != 0)
+        {
+            delete((void*)*(int*)item);
+        }
+
+        *(int*)item = (int)bytes;
+        *(int*)((nint)item + 4) = (int)count;
+    }
+
+    public static unsafe void FreeLanguageDescriptor(CLangDescr* descriptor)
+    {
+        // The name's StringRef holds its text pointer at +0.
+        delete((void*)*(int*)descriptor);
+        *(int*)descriptor = 0;
+    }
+}

@@ -1,0 +1,58 @@
+// Stand-in for the parts of the C++ standard library and boost that the module calls: the vectors'
+// length errors, the string reference and the tag and allocator types of its templates.
+using System.Runtime.InteropServices;
+
+internal partial class Module
+{
+    // "vector too long": each vector kind's length error.
+    public static unsafe void yn(ItemVector* vector)
+    {
+        throw new System.ArgumentOutOfRangeException("count", "vector too long");
+    }
+
+    public static unsafe void ys(ByteVector* vector)
+    {
+        throw new System.ArgumentOutOfRangeException("count", "vector too long");
+    }
+
+    public static unsafe void yt(CharVector* vector)
+    {
+        throw new System.ArgumentOutOfRangeException("count", "vector too long");
+    }
+
+    public static unsafe sbyte* StringRefText(StringRef* text)
+    {
+        return (sbyte*)*(int*)text;
+    }
+}
+
+// A string reference: its text pointer at +0.
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct StringRef { }
+
+namespace std
+{
+    internal struct _Scalar_ptr_iterator_tag { }
+
+    internal struct _Nonscalar_ptr_iterator_tag { }
+
+    // The allocators of the item, control and resource-item vectors.
+    internal struct ax { }
+
+    internal struct ba { }
+
+    internal struct bc { }
+
+    // Its message's StringRef at +12.
+    [StructLayout(LayoutKind.Sequential, Size = 16)]
+    internal struct logic_error { }
+
+    // A language entry: its CLangDescr at +4.
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    internal struct fm { }
+}
+
+namespace boost
+{
+    internal struct noncopyable { }
+}
