@@ -3,14 +3,14 @@ using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
-// Through the editor as the start creates and joins it.
-public unsafe class EditorTests : System.IDisposable
+// The editor as the start creates and joins it.
+public abstract unsafe class EditorFixture : System.IDisposable
 {
-    private readonly FormDesigner.FormEditor formEditor = Start.CreateFormEditor();
-    private readonly int* hostInts = (int*)Module.AllocateMemory(8);
-    private readonly CFormEditorEx* editor;
+    protected readonly FormDesigner.FormEditor formEditor = Start.CreateFormEditor();
+    protected readonly int* hostInts = (int*)Module.AllocateMemory(8);
+    private protected readonly CFormEditorEx* editor;
 
-    public EditorTests()
+    protected EditorFixture()
     {
         hostInts[0] = 0;
         hostInts[1] = 0;
@@ -22,21 +22,24 @@ public unsafe class EditorTests : System.IDisposable
         formEditor.Dispose();
     }
 
-    private Form Root
+    protected Form Root
     {
         get { return (Form)formEditor.host.RootComponent; }
     }
 
-    private ISelectionService Selection
+    protected ISelectionService Selection
     {
         get { return (ISelectionService)formEditor.host.GetService(typeof(ISelectionService)); }
     }
 
-    private Control Control<T>()
+    protected Control Control<T>()
     {
         return Root.Controls.OfType<T>().Cast<Control>().Single();
     }
+}
 
+public unsafe class EditorTests : EditorFixture
+{
     [Fact]
     public void ResizeSelectedControlsToText_sizes_controls_to_their_text_and_skips_the_rest()
     {

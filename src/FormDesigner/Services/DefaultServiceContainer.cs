@@ -17,6 +17,8 @@ namespace FormDesigner.Services
             this.surface = surface;
             MenuCommandService menuCommandService = new MenuCommandService(this);
             AddService(typeof(IMenuCommandService), menuCommandService);
+            // Mono's System.Design adds no handlers for the layout commands that Module invokes.
+            LayoutCommandSet.Add(this, menuCommandService);
         }
 
         private IDesignerHost Host
