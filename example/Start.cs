@@ -8,7 +8,6 @@ internal static class Start
     {
         Module.DllMain(null, 1, null);
         Module.RunInitializer();
-        System.Windows.Forms.Application.EnableVisualStyles();
 
         FormDesigner.FormEditor formEditor = CreateFormEditor();
         // The host's two ints: the selection state and the modified flag.

@@ -1,21 +1,21 @@
 internal partial class Module
 {
     // The grid state that ToggleGridVisibility flips; ᐄ sets it at load.
-    internal static bool pv;
+    public static bool pv;
 
     // RunInitializer: the designer draws its grid when a form is loaded, so the first toggle hides it.
-    internal static void ᐄ()
+    public static void ᐄ()
     {
         pv = true;
     }
 
     // RunTerminator: the module holds nothing that needs tearing down.
-    internal static void ᐅ()
+    public static void ᐅ()
     {
     }
 
     // Selection changed: the host's slot at +0xEC, where given, receives the selection state.
-    internal static unsafe void ᐁ(CFormEditorEx* editor, System.EventArgs e)
+    public static unsafe void ᐁ(CFormEditorEx* editor, System.EventArgs e)
     {
         if (*(int*)((nint)editor + 0xEC) != 0)
         {
@@ -24,7 +24,7 @@ internal partial class Module
     }
 
     // Component changed: the host's slot at +0xF0, where given, marks the form as modified.
-    internal static unsafe void ᐁ(CFormEditorEx* editor, System.ComponentModel.Design.ComponentChangedEventArgs e)
+    public static unsafe void ᐁ(CFormEditorEx* editor, System.ComponentModel.Design.ComponentChangedEventArgs e)
     {
         if (*(int*)((nint)editor + 0xF0) != 0)
         {
@@ -34,7 +34,7 @@ internal partial class Module
 
     // Finds the CControl under root (root itself or a descendant through the child vectors at +4)
     // whose control is component; null when there is none.
-    internal static unsafe CControl* ᐁ(int root, object component)
+    public static unsafe CControl* ᐁ(int root, object component)
     {
         if (root == 0)
         {
@@ -59,13 +59,13 @@ internal partial class Module
     }
 
     // A missing control or the form itself is skipped.
-    internal static unsafe bool ᐂ(CFormEditorEx* editor, CControl* control)
+    public static unsafe bool ᐂ(CFormEditorEx* editor, CControl* control)
     {
         return control == null || IsFormControl(control);
     }
 
     // Copies the ints from first up to last into dest; returns one past the last written.
-    internal static unsafe int* ᐁ(ItemVector.const_iterator first, ItemVector.const_iterator last, int* dest,
+    public static unsafe int* ᐁ(ItemVector.const_iterator first, ItemVector.const_iterator last, int* dest,
         std.ax* destContainer, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (int* current = (int*)*(int*)&first; current != (int*)*(int*)&last; current = current + 1)
