@@ -946,11 +946,10 @@ internal partial class Module
                 // example, undo and the dirty state depend on them.
                 srv.OnComponentChanging(GetObjectFromHandle((ObjectHandle *)(ctrl)), null);
                 gr = c.CreateGraphics();
-                // Width is the measured text width plus 1.8 times the margin, and height grows by
-                // twice the margin. With margin 10 and text 52 px wide, the width becomes 70 and a
-                // 23 px height becomes 43. The result is assigned to ClientSize while c.Height is
-                // the outer height, so the new size is based on the outer height.
-                c.ClientSize = new System.Drawing.Size((int)((gr.MeasureString(c.Text, c.Font)).ToSize().Width + (iAutoSizingMargin * 1.8)), c.Height + (iAutoSizingMargin * 2));
+                // Width is the measured text width plus 1.8 times the margin, and height the
+                // measured text height plus twice the margin, so running it again keeps the size.
+                // With margin 10 and text 52 by 13 px, the client size becomes 70 by 33.
+                c.ClientSize = new System.Drawing.Size((int)((gr.MeasureString(c.Text, c.Font)).ToSize().Width + (iAutoSizingMargin * 1.8)), (gr.MeasureString(c.Text, c.Font)).ToSize().Height + (iAutoSizingMargin * 2));
                 // The Graphics object wraps a device context and is disposed right after
                 // measuring. If ClientSize throws, this line is never reached.
                 gr.Dispose();

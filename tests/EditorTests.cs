@@ -49,17 +49,18 @@ public unsafe class EditorTests : EditorFixture
         outside.Text = "A long text outside the tree";
         Root.Controls.Add(outside);
         System.Drawing.Size rootSize = Root.Size, outsideSize = outside.Size;
-        int height = checkBox.Height;
-        int textWidth;
+        System.Drawing.Size textSize;
         using (System.Drawing.Graphics graphics = checkBox.CreateGraphics())
         {
-            textWidth = graphics.MeasureString(checkBox.Text, checkBox.Font).ToSize().Width;
+            textSize = graphics.MeasureString(checkBox.Text, checkBox.Font).ToSize();
         }
 
         Selection.SetSelectedComponents(new object[] { Root, checkBox, outside });
         Module.ResizeSelectedControlsToText(editor);
+        // A second run keeps the size: both sides come from the text alone.
+        Module.ResizeSelectedControlsToText(editor);
 
-        Assert.Equal(new System.Drawing.Size(textWidth + 18, height + 20), checkBox.ClientSize);
+        Assert.Equal(new System.Drawing.Size(textSize.Width + 18, textSize.Height + 20), checkBox.ClientSize);
         Assert.Equal(rootSize, Root.Size);
         Assert.Equal(outsideSize, outside.Size);
     }
