@@ -8,7 +8,7 @@ internal class FormDesignerListener
         // check keeps events from reaching a missing editor.
         if (FormEditor != null)
         {
-            Module.ᐁ(FormEditor, e);
+            Module.OnSelectionChanged(FormEditor, e);
         }
     }
 
@@ -16,7 +16,7 @@ internal class FormDesignerListener
     {
         if (FormEditor != null)
         {
-            Module.ᐁ(FormEditor, e);
+            Module.OnComponentChanged(FormEditor, e);
         }
     }
 

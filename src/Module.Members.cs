@@ -1,21 +1,21 @@
 internal partial class Module
 {
-    // The grid state that ToggleGridVisibility flips; ᐄ sets it at load.
-    public static bool pv;
+    // The grid state that ToggleGridVisibility flips; InitializeModule sets it at load.
+    public static bool gridVisible;
 
     // RunInitializer: the designer draws its grid when a form is loaded, so the first toggle hides it.
-    public static void ᐄ()
+    public static void InitializeModule()
     {
-        pv = true;
+        gridVisible = true;
     }
 
     // RunTerminator: the module holds nothing that needs tearing down.
-    public static void ᐅ()
+    public static void TerminateModule()
     {
     }
 
     // Selection changed: the host's slot at +0xEC, where given, receives the selection state.
-    public static unsafe void ᐁ(CFormEditorEx* editor, System.EventArgs e)
+    public static unsafe void OnSelectionChanged(CFormEditorEx* editor, System.EventArgs e)
     {
         if (*(int*)((nint)editor + 0xEC) != 0)
         {
@@ -24,7 +24,7 @@ internal partial class Module
     }
 
     // Component changed: the host's slot at +0xF0, where given, marks the form as modified.
-    public static unsafe void ᐁ(CFormEditorEx* editor, System.ComponentModel.Design.ComponentChangedEventArgs e)
+    public static unsafe void OnComponentChanged(CFormEditorEx* editor, System.ComponentModel.Design.ComponentChangedEventArgs e)
     {
         if (*(int*)((nint)editor + 0xF0) != 0)
         {
@@ -34,7 +34,7 @@ internal partial class Module
 
     // Finds the CControl under root (root itself or a descendant through the child vectors at +4)
     // whose control is component; null when there is none.
-    public static unsafe CControl* ᐁ(int root, object component)
+    public static unsafe CControl* FindControl(int root, object component)
     {
         if (root == 0)
         {
@@ -48,7 +48,7 @@ internal partial class Module
 
         for (int* child = (int*)*(int*)((nint)root + 8); child != (int*)*(int*)((nint)root + 12); child = child + 1)
         {
-            CControl* found = ᐁ(*child, component);
+            CControl* found = FindControl(*child, component);
             if (found != null)
             {
                 return found;
@@ -59,13 +59,13 @@ internal partial class Module
     }
 
     // A missing control or the form itself is skipped.
-    public static unsafe bool ᐂ(CFormEditorEx* editor, CControl* control)
+    public static unsafe bool ShouldSkipControl(CFormEditorEx* editor, CControl* control)
     {
         return control == null || IsFormControl(control);
     }
 
     // Copies the ints from first up to last into dest; returns one past the last written.
-    public static unsafe int* ᐁ(ItemVector.const_iterator first, ItemVector.const_iterator last, int* dest,
+    public static unsafe int* CopyItems(ItemVector.const_iterator first, ItemVector.const_iterator last, int* dest,
         std.ax* destContainer, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (int* current = (int*)*(int*)&first; current != (int*)*(int*)&last; current = current + 1)

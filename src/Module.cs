@@ -244,7 +244,7 @@ internal partial class Module
     public static unsafe int* CopyItems(ItemVector.const_iterator first, ItemVector.const_iterator last, int* dest, std.ax* destContainer)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return ᐁ(first, last, dest, destContainer, tag);
+        return CopyItems(first, last, dest, destContainer, tag);
     }
 
     public static unsafe int* CopyItems(int* first, int* last, int* dest, std._Scalar_ptr_iterator_tag tag)
@@ -933,10 +933,10 @@ internal partial class Module
             s.GetSelectedComponents().CopyTo(arg_array, 0);
             for (i = 0; i < s.SelectionCount; i += 1)
             {
-                ctrl = ᐁ((*(int *)(((nint)editor + 92))), arg_array[i]);
-                // Components that ᐂ rejects are skipped before any change event, so no unmatched
-                // OnComponentChanging is raised for them.
-                if (ᐂ(editor, ctrl))
+                ctrl = FindControl((*(int *)(((nint)editor + 92))), arg_array[i]);
+                // Components that ShouldSkipControl rejects are skipped before any change event, so
+                // no unmatched OnComponentChanging is raised for them.
+                if (ShouldSkipControl(editor, ctrl))
                 {
                     continue;
                 }
@@ -1005,10 +1005,10 @@ internal partial class Module
 
     unsafe public static void ToggleGridVisibility(CFormEditorEx* editor)
     {
-        // pv keeps the last state set here, not the designer's current value. Changing the grid by
-        // other means puts the toggle out of step.
-        pv = !pv;
-        SetGridVisible(editor, pv);
+        // gridVisible keeps the last state set here, not the designer's current value. Changing
+        // the grid by other means puts the toggle out of step.
+        gridVisible = !gridVisible;
+        SetGridVisible(editor, gridVisible);
     }
 
     unsafe public static void SetHostPointers(CFormEditorEx* editor, void * first, void * second)
@@ -1060,12 +1060,12 @@ internal partial class Module
 
     public static void RunInitializer()
     {
-        ᐄ();
+        InitializeModule();
     }
 
     public static void RunTerminator()
     {
-        ᐅ();
+        TerminateModule();
     }
 
     public static void EmptyCallback()

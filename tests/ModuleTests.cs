@@ -51,7 +51,7 @@ public unsafe class ModuleTests
         AFX_MODULE_STATE* state = Module.AfxGetModuleState();
         *(int*)((nint)state + 32) = 5;
         *(int*)((nint)state + 44) = 6;
-        Module.pv = false;
+        Module.gridVisible = false;
 
         Assert.Equal(1, Module.DllMain(null, 1, null));
         Module.RunInitializer();
@@ -60,7 +60,7 @@ public unsafe class ModuleTests
         Assert.Equal(6, *(int*)((nint)state + 40));
         Assert.Equal(0, *(int*)((nint)state + 32));
         Assert.Equal(0, *(int*)((nint)state + 44));
-        Assert.True(Module.pv);
+        Assert.True(Module.gridVisible);
     }
 
     [Fact]
