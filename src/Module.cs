@@ -183,10 +183,10 @@ internal partial class Module
         }
 
         // 0x3FFFFFFF is the largest count whose byte size (count * 4) still fits in 32 bits.
-        // Larger counts go to yn instead of allocating.
+        // Larger counts go to ThrowLengthError instead of allocating.
         if (count > 0x3FFFFFFFu)
         {
-            yn(vector);
+            ThrowLengthError(vector);
         }
         else
         {
@@ -419,10 +419,11 @@ internal partial class Module
             return false;
         }
 
-        // The same 32-bit byte-size limit as AllocateItemVector. Oversized counts go to ys.
+        // The same 32-bit byte-size limit as AllocateItemVector. Oversized counts go to
+        // ThrowLengthError.
         if (count > 0x3FFFFFFFu)
         {
-            ys(vector);
+            ThrowLengthError(vector);
         }
         else
         {
@@ -467,10 +468,11 @@ internal partial class Module
             return false;
         }
 
-        // The same 32-bit byte-size limit as AllocateItemVector. Oversized counts go to yt.
+        // The same 32-bit byte-size limit as AllocateItemVector. Oversized counts go to
+        // ThrowLengthError.
         if (count > 0x3FFFFFFFu)
         {
-            yt(vector);
+            ThrowLengthError(vector);
         }
         else
         {

@@ -5,17 +5,17 @@ using System.Runtime.InteropServices;
 internal partial class Module
 {
     // "vector too long": each vector kind's length error.
-    public static unsafe void yn(ItemVector* vector)
+    public static unsafe void ThrowLengthError(ItemVector* vector)
     {
         throw new System.ArgumentOutOfRangeException("count", "vector too long");
     }
 
-    public static unsafe void ys(ByteVector* vector)
+    public static unsafe void ThrowLengthError(ByteVector* vector)
     {
         throw new System.ArgumentOutOfRangeException("count", "vector too long");
     }
 
-    public static unsafe void yt(CharVector* vector)
+    public static unsafe void ThrowLengthError(CharVector* vector)
     {
         throw new System.ArgumentOutOfRangeException("count", "vector too long");
     }
