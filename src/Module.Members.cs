@@ -66,7 +66,7 @@ internal partial class Module
 
     // Copies the ints from first up to last into dest; returns one past the last written.
     public static unsafe int* CopyItems(ItemVector.const_iterator first, ItemVector.const_iterator last, int* dest,
-        std.ax* destContainer, std._Nonscalar_ptr_iterator_tag tag)
+        std.int_allocator* destContainer, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (int* current = (int*)*(int*)&first; current != (int*)*(int*)&last; current = current + 1)
         {

@@ -99,7 +99,7 @@ internal partial class Module
                 {
                     int* newLast = CopyItems((int*)*(int*)((nint)source + 4), (int*)*(int*)((nint)source + 8),
                         (int*)*(int*)((nint)target + 4), default(std._Scalar_ptr_iterator_tag));
-                    DestroyItems(newLast, (int*)*(int*)((nint)target + 8), (std.ax*)target, default(std._Scalar_ptr_iterator_tag));
+                    DestroyItems(newLast, (int*)*(int*)((nint)target + 8), (std.int_allocator*)target, default(std._Scalar_ptr_iterator_tag));
                     *(int*)((nint)target + 8) = *(int*)((nint)target + 4) + sourceCount * 4;
                 }
                 else
@@ -125,7 +125,7 @@ internal partial class Module
                         CopyItems((int*)*(int*)((nint)source + 4), middle, (int*)*(int*)((nint)target + 4),
                             default(std._Scalar_ptr_iterator_tag));
                         *(int*)((nint)target + 8) = (int)UncheckedCopyItems(middle, (int*)*(int*)((nint)source + 8),
-                            (int*)*(int*)((nint)target + 8), (std.ax*)target, default(std._Scalar_ptr_iterator_tag));
+                            (int*)*(int*)((nint)target + 8), (std.int_allocator*)target, default(std._Scalar_ptr_iterator_tag));
                     }
                     else
                     {
@@ -135,7 +135,7 @@ internal partial class Module
                         if (*(int*)((nint)target + 4) != 0)
                         {
                             DestroyItems((int*)*(int*)((nint)target + 4), (int*)*(int*)((nint)target + 8),
-                                (std.ax*)target, default(std._Scalar_ptr_iterator_tag));
+                                (std.int_allocator*)target, default(std._Scalar_ptr_iterator_tag));
                             delete((void*)*(int*)((nint)target + 4));
                         }
 
@@ -146,7 +146,7 @@ internal partial class Module
                         {
                             *(int*)((nint)target + 8) = (int)UncheckedCopyItems((int*)*(int*)((nint)source + 4),
                                 (int*)*(int*)((nint)source + 8), (int*)*(int*)((nint)target + 4),
-                                (std.ax*)target, default(std._Scalar_ptr_iterator_tag));
+                                (std.int_allocator*)target, default(std._Scalar_ptr_iterator_tag));
                         }
                     }
                 }
@@ -207,7 +207,7 @@ internal partial class Module
         if (*(int*)((nint)vector + 4) != 0)
         {
             DestroyItems((int*)*(int*)((nint)vector + 4), (int*)*(int*)((nint)vector + 8),
-                (std.ax*)vector, default(std._Scalar_ptr_iterator_tag));
+                (std.int_allocator*)vector, default(std._Scalar_ptr_iterator_tag));
             delete((void*)*(int*)((nint)vector + 4));
         }
 
@@ -216,32 +216,32 @@ internal partial class Module
         *(int*)((nint)vector + 12) = 0;
     }
 
-    public static unsafe CPropValue* GetNodeValue(t* node)
+    public static unsafe CPropValue* GetNodeValue(PropertyNode* node)
     {
         return (CPropValue*)((nint)node + 8);
     }
 
-    public static unsafe CPropName* GetEntryName(u* entry)
+    public static unsafe CPropName* GetEntryName(PropertyEntry* entry)
     {
         return (CPropName*)entry;
     }
 
-    public static unsafe CPropValue* GetEntryValue(u* entry)
+    public static unsafe CPropValue* GetEntryValue(PropertyEntry* entry)
     {
         return (CPropValue*)((nint)entry + 8);
     }
 
-    public static unsafe CPropValue* GetEntryOtherValue(u* entry)
+    public static unsafe CPropValue* GetEntryOtherValue(PropertyEntry* entry)
     {
         return (CPropValue*)((nint)entry + 48);
     }
 
     public static unsafe int* CopyItems(ItemVector* vector, ItemVector.const_iterator first, ItemVector.const_iterator last, int* dest)
     {
-        return CopyItems(first, last, dest, (std.ax*)vector);
+        return CopyItems(first, last, dest, (std.int_allocator*)vector);
     }
 
-    public static unsafe int* CopyItems(ItemVector.const_iterator first, ItemVector.const_iterator last, int* dest, std.ax* destContainer)
+    public static unsafe int* CopyItems(ItemVector.const_iterator first, ItemVector.const_iterator last, int* dest, std.int_allocator* destContainer)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
         return CopyItems(first, last, dest, destContainer, tag);
@@ -256,11 +256,11 @@ internal partial class Module
         return (int*)end;
     }
 
-    public static unsafe void DestroyItems(int* first, int* last, std.ax* destContainer, std._Scalar_ptr_iterator_tag tag)
+    public static unsafe void DestroyItems(int* first, int* last, std.int_allocator* destContainer, std._Scalar_ptr_iterator_tag tag)
     {
     }
 
-    public static unsafe int* UncheckedCopyItems(int* first, int* last, int* dest, std.ax* destContainer, std._Scalar_ptr_iterator_tag tag)
+    public static unsafe int* UncheckedCopyItems(int* first, int* last, int* dest, std.int_allocator* destContainer, std._Scalar_ptr_iterator_tag tag)
     {
         uint count = (uint)(int)((nint)last - (nint)first >> 2);
         nint end = (nint)memmove(dest, first, count * 4u) + (int)(count * 4u);
@@ -440,7 +440,7 @@ internal partial class Module
         if (*(int*)((nint)vector + 4) != 0)
         {
             DestroyItems((CControl**)*(int*)((nint)vector + 4), (CControl**)*(int*)((nint)vector + 8),
-                (std.ba*)vector, default(std._Scalar_ptr_iterator_tag));
+                (std.control_allocator*)vector, default(std._Scalar_ptr_iterator_tag));
             delete((void*)*(int*)((nint)vector + 4));
         }
 
@@ -489,7 +489,7 @@ internal partial class Module
         if (*(int*)((nint)vector + 4) != 0)
         {
             DestroyItems((CResItem**)*(int*)((nint)vector + 4), (CResItem**)*(int*)((nint)vector + 8),
-                (std.bc*)vector, default(std._Scalar_ptr_iterator_tag));
+                (std.res_item_allocator*)vector, default(std._Scalar_ptr_iterator_tag));
             delete((void*)*(int*)((nint)vector + 4));
         }
 
@@ -498,7 +498,7 @@ internal partial class Module
         *(int*)((nint)vector + 12) = 0;
     }
 
-    public static unsafe void FillItems(CControl** first, uint count, CControl** value, std.ba* destContainer, std._Scalar_ptr_iterator_tag tag)
+    public static unsafe void FillItems(CControl** first, uint count, CControl** value, std.control_allocator* destContainer, std._Scalar_ptr_iterator_tag tag)
     {
         CControl** current = first;
         // Writes the same pointer value into count consecutive slots. A zero count writes nothing.
@@ -510,7 +510,7 @@ internal partial class Module
         }
     }
 
-    public static unsafe void FillItems(CResItem** first, uint count, CResItem** value, std.bc* destContainer, std._Scalar_ptr_iterator_tag tag)
+    public static unsafe void FillItems(CResItem** first, uint count, CResItem** value, std.res_item_allocator* destContainer, std._Scalar_ptr_iterator_tag tag)
     {
         CResItem** current = first;
         while (count > 0u)
@@ -521,7 +521,7 @@ internal partial class Module
         }
     }
 
-    public static unsafe void DestroyItems(CControl** first, CControl** last, std.ba* destContainer, std._Scalar_ptr_iterator_tag tag)
+    public static unsafe void DestroyItems(CControl** first, CControl** last, std.control_allocator* destContainer, std._Scalar_ptr_iterator_tag tag)
     {
     }
 
@@ -533,7 +533,7 @@ internal partial class Module
         return (CControl**)memmove((void*)((nint)destEnd - count * 4), first, (uint)(count * 4));
     }
 
-    public static unsafe void DestroyItems(CResItem** first, CResItem** last, std.bc* destContainer, std._Scalar_ptr_iterator_tag tag)
+    public static unsafe void DestroyItems(CResItem** first, CResItem** last, std.res_item_allocator* destContainer, std._Scalar_ptr_iterator_tag tag)
     {
     }
 
@@ -545,14 +545,14 @@ internal partial class Module
         return (CResItem**)memmove((void*)((nint)destEnd - count * 4), first, (uint)(count * 4));
     }
 
-    public static unsafe CControl** UncheckedCopyItems(CControl** first, CControl** last, CControl** dest, std.ba* destContainer, std._Scalar_ptr_iterator_tag tag)
+    public static unsafe CControl** UncheckedCopyItems(CControl** first, CControl** last, CControl** dest, std.control_allocator* destContainer, std._Scalar_ptr_iterator_tag tag)
     {
         uint count = (uint)(int)((nint)last - (nint)first >> 2);
         nint end = (nint)memmove(dest, first, count * 4u) + (int)(count * 4u);
         return (CControl**)end;
     }
 
-    public static unsafe CResItem** UncheckedCopyItems(CResItem** first, CResItem** last, CResItem** dest, std.bc* destContainer, std._Scalar_ptr_iterator_tag tag)
+    public static unsafe CResItem** UncheckedCopyItems(CResItem** first, CResItem** last, CResItem** dest, std.res_item_allocator* destContainer, std._Scalar_ptr_iterator_tag tag)
     {
         uint count = (uint)(int)((nint)last - (nint)first >> 2);
         nint end = (nint)memmove(dest, first, count * 4u) + (int)(count * 4u);
@@ -1163,7 +1163,7 @@ internal partial class Module
         return (*(int*)left == *(int*)right) != true;
     }
 
-    public static unsafe void DestroyLanguageEntry(std.fm* entry)
+    public static unsafe void DestroyLanguageEntry(std.language_entry* entry)
     {
         // Only the language descriptor at +4 is released.
         FreeLanguageDescriptor((CLangDescr*)((nint)entry + 4));

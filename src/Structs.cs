@@ -68,6 +68,6 @@ internal struct CPropName { }
 
 internal struct CPropValue { }
 
-internal struct t { }
+internal struct PropertyNode { }
 
-internal struct u { }
+internal struct PropertyEntry { }

@@ -37,11 +37,11 @@ namespace std
     internal struct _Nonscalar_ptr_iterator_tag { }
 
     // The allocators of the item, control and resource-item vectors.
-    internal struct ax { }
+    internal struct int_allocator { }
 
-    internal struct ba { }
+    internal struct control_allocator { }
 
-    internal struct bc { }
+    internal struct res_item_allocator { }
 
     // Its message's StringRef at +12.
     [StructLayout(LayoutKind.Sequential, Size = 16)]
@@ -49,7 +49,7 @@ namespace std
 
     // A language entry: its CLangDescr at +4.
     [StructLayout(LayoutKind.Sequential, Size = 8)]
-    internal struct fm { }
+    internal struct language_entry { }
 }
 
 namespace boost

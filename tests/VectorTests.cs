@@ -72,7 +72,7 @@ public unsafe class VectorTests
         Module.AllocateByteVector(controls, 4);
         CControl** first = (CControl**)*(int*)((nint)controls + 4);
         CControl* value = (CControl*)0x1234;
-        Module.FillItems(first, 2, &value, (std.ba*)controls, default(std._Scalar_ptr_iterator_tag));
+        Module.FillItems(first, 2, &value, (std.control_allocator*)controls, default(std._Scalar_ptr_iterator_tag));
         first[2] = (CControl*)0x99;
         // Shifting right by one inside the same storage keeps every item.
         Module.CopyItemsBackward(first, first + 3, first + 4, default(std._Scalar_ptr_iterator_tag));
@@ -84,8 +84,8 @@ public unsafe class VectorTests
         Module.AllocateCharVector(resources, 3);
         CResItem** items = (CResItem**)*(int*)((nint)resources + 4);
         CResItem* item = (CResItem*)0x42;
-        Module.FillItems(items, 1, &item, (std.bc*)resources, default(std._Scalar_ptr_iterator_tag));
-        CResItem** end = Module.UncheckedCopyItems(items, items + 1, items + 1, (std.bc*)resources, default(std._Scalar_ptr_iterator_tag));
+        Module.FillItems(items, 1, &item, (std.res_item_allocator*)resources, default(std._Scalar_ptr_iterator_tag));
+        CResItem** end = Module.UncheckedCopyItems(items, items + 1, items + 1, (std.res_item_allocator*)resources, default(std._Scalar_ptr_iterator_tag));
         Assert.Equal(0x42, (int)items[1]);
         Assert.True(end == items + 2);
         Module.DestroyCharVector(resources);
