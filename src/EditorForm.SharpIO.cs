@@ -34,16 +34,13 @@ internal class FormDesignerListener
         System.ComponentModel.Design.IMenuCommandService iMenuCommandService;
         System.ComponentModel.Design.ISelectionService iSelectionService = null;
         System.ComponentModel.Design.IComponentChangeService iComponentChangeService = null;
-        iSelectionService = null;
-        iMenuCommandService = null;
-        menuCommand = null;
         FormEditor = formEditor;
         iComponentChangeService = (System.ComponentModel.Design.IComponentChangeService)
-            ((System.IServiceProvider)host).GetService(typeof(System.ComponentModel.Design.IComponentChangeService));
+            host.GetService(typeof(System.ComponentModel.Design.IComponentChangeService));
         iSelectionService = (System.ComponentModel.Design.ISelectionService)
-            ((System.IServiceProvider)host).GetService(typeof(System.ComponentModel.Design.ISelectionService));
+            host.GetService(typeof(System.ComponentModel.Design.ISelectionService));
         iMenuCommandService = (System.ComponentModel.Design.IMenuCommandService)
-            ((System.IServiceProvider)host).GetService(typeof(System.ComponentModel.Design.IMenuCommandService));
+            host.GetService(typeof(System.ComponentModel.Design.IMenuCommandService));
         // GetService returns null when the host lacks a service, so these casts and subscriptions
         // throw if any of the three is absent; all three are required.
         iComponentChangeService.ComponentChanged += new System.ComponentModel.Design.ComponentChangedEventHandler(OnComponentChanged);

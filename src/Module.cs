@@ -278,7 +278,7 @@ internal partial class Module
     {
         // The handle starts as a normal GCHandle with a null target, so SetHandleTarget can later
         // fill it in without allocating. It must be paired with FreeHandle.
-        System.Runtime.InteropServices.GCHandle gcHandle = System.Runtime.InteropServices.GCHandle.Alloc((object)null);
+        System.Runtime.InteropServices.GCHandle gcHandle = System.Runtime.InteropServices.GCHandle.Alloc(null);
         *(int*)handle = System.Runtime.InteropServices.GCHandle.ToIntPtr(gcHandle).ToInt32();
         return handle;
     }
@@ -303,7 +303,7 @@ internal partial class Module
 
     public static unsafe TableHandle* InitializeHandle(TableHandle* handle)
     {
-        System.Runtime.InteropServices.GCHandle gcHandle = System.Runtime.InteropServices.GCHandle.Alloc((object)null);
+        System.Runtime.InteropServices.GCHandle gcHandle = System.Runtime.InteropServices.GCHandle.Alloc(null);
         *(int*)handle = System.Runtime.InteropServices.GCHandle.ToIntPtr(gcHandle).ToInt32();
         return handle;
     }
@@ -324,7 +324,7 @@ internal partial class Module
 
     public static unsafe ListHandle* InitializeHandle(ListHandle* handle)
     {
-        System.Runtime.InteropServices.GCHandle gcHandle = System.Runtime.InteropServices.GCHandle.Alloc((object)null);
+        System.Runtime.InteropServices.GCHandle gcHandle = System.Runtime.InteropServices.GCHandle.Alloc(null);
         *(int*)handle = System.Runtime.InteropServices.GCHandle.ToIntPtr(gcHandle).ToInt32();
         return handle;
     }
@@ -350,7 +350,7 @@ internal partial class Module
 
     public static unsafe ControlHandle* InitializeHandle(ControlHandle* handle)
     {
-        System.Runtime.InteropServices.GCHandle gcHandle = System.Runtime.InteropServices.GCHandle.Alloc((object)null);
+        System.Runtime.InteropServices.GCHandle gcHandle = System.Runtime.InteropServices.GCHandle.Alloc(null);
         *(int*)handle = System.Runtime.InteropServices.GCHandle.ToIntPtr(gcHandle).ToInt32();
         return handle;
     }
@@ -376,7 +376,7 @@ internal partial class Module
 
     public static unsafe EditorHandle* InitializeHandle(EditorHandle* handle)
     {
-        System.Runtime.InteropServices.GCHandle gcHandle = System.Runtime.InteropServices.GCHandle.Alloc((object)null);
+        System.Runtime.InteropServices.GCHandle gcHandle = System.Runtime.InteropServices.GCHandle.Alloc(null);
         *(int*)handle = System.Runtime.InteropServices.GCHandle.ToIntPtr(gcHandle).ToInt32();
         return handle;
     }
@@ -1160,7 +1160,7 @@ internal partial class Module
     unsafe public static bool IteratorsDiffer(StringBuffer.const_iterator* left, StringBuffer.const_iterator* right)
     {
         // Iterators are compared only by the node pointer they hold.
-        return (*(int*)left == *(int*)right) != true;
+        return *(int*)left != *(int*)right;
     }
 
     public static unsafe void DestroyLanguageEntry(std.language_entry* entry)
