@@ -646,8 +646,8 @@ internal partial class Module
         // The designer host is reached through the editor handle at +120. GetService returns null
         // if the host has no menu service, and the call on the next line would then throw.
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -659,8 +659,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -672,8 +672,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -685,8 +685,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -698,8 +698,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -711,8 +711,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -724,8 +724,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -737,8 +737,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -750,8 +750,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -763,8 +763,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -776,8 +776,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -789,8 +789,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -802,8 +802,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -815,8 +815,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -828,8 +828,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -841,8 +841,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -854,8 +854,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -867,8 +867,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -880,8 +880,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -893,8 +893,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -906,8 +906,8 @@ internal partial class Module
         System.ComponentModel.Design.IMenuCommandService menuService = null;
 
         menuService =
-            (System.ComponentModel.Design.IMenuCommandService)((FormDesigner.Services.DefaultServiceContainer)
-            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host).GetService(
+            (System.ComponentModel.Design.IMenuCommandService)
+            GetEditorFromHandle((EditorHandle*)((nint)editor + 120)).host.GetService(
                  typeof(System.ComponentModel.Design.IMenuCommandService));
 
         menuService.GlobalInvoke(
@@ -924,8 +924,8 @@ internal partial class Module
         object[] arg_array = null;
         System.ComponentModel.Design.IComponentChangeService srv = null;
 
-        s = (System.ComponentModel.Design.ISelectionService) ((FormDesigner.Services.DefaultServiceContainer)GetEditorFromHandle((EditorHandle*)(((nint)editor + 120))).host).GetService(typeof(System.ComponentModel.Design.ISelectionService));
-        srv = (System.ComponentModel.Design.IComponentChangeService) ((FormDesigner.Services.DefaultServiceContainer)GetEditorFromHandle((EditorHandle*)(((nint)editor + 120))).host).GetService(typeof(System.ComponentModel.Design.IComponentChangeService));
+        s = (System.ComponentModel.Design.ISelectionService)GetEditorFromHandle((EditorHandle*)(((nint)editor + 120))).host.GetService(typeof(System.ComponentModel.Design.ISelectionService));
+        srv = (System.ComponentModel.Design.IComponentChangeService)GetEditorFromHandle((EditorHandle*)(((nint)editor + 120))).host.GetService(typeof(System.ComponentModel.Design.IComponentChangeService));
         // With nothing selected, no graphics are created and no change events are raised.
         if (s.SelectionCount != 0)
         {
@@ -1032,7 +1032,7 @@ internal partial class Module
             return 0;
         }
 
-        srv = (System.ComponentModel.Design.ISelectionService)((FormDesigner.Services.DefaultServiceContainer)GetEditorFromHandle((EditorHandle*)(((nint)editor + 120))).host).GetService(typeof(System.ComponentModel.Design.ISelectionService));
+        srv = (System.ComponentModel.Design.ISelectionService)GetEditorFromHandle((EditorHandle*)(((nint)editor + 120))).host.GetService(typeof(System.ComponentModel.Design.ISelectionService));
         comps = new object[srv.SelectionCount];
         srv.GetSelectedComponents().CopyTo(comps, 0);
         if (srv.SelectionCount == 1 && comps[0] == GetObjectFromHandle((ObjectHandle *)(*(int *)(((nint)editor + 92)))))
